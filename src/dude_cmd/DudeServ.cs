@@ -38,6 +38,7 @@ namespace dude_cmd
             // The script is read before connecting, so a missing or unreadable input file fails
             // before the device is touched.
             script = File.ReadAllText(opt.inputPath);
+            serv = new CFD_DUDE();
 
             // TCP is checked first and returns early. With neither flag set, no connection is
             // opened here, yet Main still executes the script.
