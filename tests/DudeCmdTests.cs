@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -30,6 +31,15 @@ namespace tests
                 process.WaitForExit();
                 return (process.ExitCode, output);
             }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         [Fact]
@@ -80,6 +90,19 @@ namespace tests
             var rs232 = Run("--rs232 --rs232-port 7 --input receipt.txt");
             Assert.Equal((255, "Missing parameters for RS232 connection!\n"), rs232);
             Assert.Equal(255, Run("--tcp --tcp-ip 127.0.0.1 --tcp-port 4999").code);
+        }
+
+        [Fact]
+        public void Driver_errors_print_message_and_exit_with_their_code()
+        {
+            var unconnected = Run("--input receipt.txt");
+            Match match = Regex.Match(unconnected.output, @"^\S.* \((\d+)\)\n$");
+            Assert.True(match.Success, unconnected.output);
+            Assert.Equal(int.Parse(match.Groups[1].Value) & 0xFF, unconnected.code);
+
+            var refused = Run(string.Format("--tcp --tcp-ip 127.0.0.1 --tcp-port {0} --input receipt.txt", FreePort()));
+            Assert.NotEqual(0, refused.code);
+            Assert.Matches(@"^\S.* \(\d+\)\n$", refused.output);
         }
     }
 }

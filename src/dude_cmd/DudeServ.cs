@@ -39,6 +39,7 @@ namespace dude_cmd
             // before the device is touched.
             script = File.ReadAllText(opt.inputPath);
             serv = new CFD_DUDE();
+            serv.OnError += Serv_OnError;
 
             // TCP is checked first and returns early. With neither flag set, no connection is
             // opened here, yet Main still executes the script.
