@@ -104,5 +104,12 @@ namespace tests
             Assert.NotEqual(0, refused.code);
             Assert.Matches(@"^\S.* \(\d+\)\n$", refused.output);
         }
+
+        [Fact]
+        public void Language_rou_gives_the_drivers_romanian_message()
+        {
+            var run = Run(string.Format("--tcp --tcp-ip 127.0.0.1 --tcp-port {0} --language rou --input receipt.txt", FreePort()));
+            Assert.Contains("Conexiunea nu poate fi deschisa", run.output);
+        }
     }
 }

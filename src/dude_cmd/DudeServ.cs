@@ -40,6 +40,8 @@ namespace dude_cmd
             script = File.ReadAllText(opt.inputPath);
             serv = new CFD_DUDE();
             serv.OnError += Serv_OnError;
+            Enum.TryParse(opt.language, true, out LangType lang);
+            SetLanguage(lang);
 
             // TCP is checked first and returns early. With neither flag set, no connection is
             // opened here, yet Main still executes the script.
