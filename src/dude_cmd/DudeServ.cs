@@ -163,7 +163,12 @@ namespace dude_cmd
         public void ExecuteScript()
         {
             // Scripts always run as the DS type.
-            serv.execute_Script_V1(TScriptType.DS, script);
+            error_code = serv.execute_Script_V1(TScriptType.DS, script);
+            if (error_code != 0)
+            {
+                Console.WriteLine(string.Format("{0} ({1})", serv.lastError_Message, serv.lastError_Code));
+                System.Environment.Exit(error_code);
+            }
         }
         static void Main(string[] args)
         {
