@@ -1,4 +1,3 @@
-using System.IO.Ports;
 using CommandLine;
 
 namespace dude_cmd
